@@ -1,0 +1,9 @@
+namespace ArrestWarrant
+{
+    public enum AlertStatus
+    {
+        Steady,
+        Rising,
+        Draining
+    }
+}

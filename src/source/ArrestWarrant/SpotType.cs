@@ -1,0 +1,9 @@
+namespace ArrestWarrant
+{
+    public enum SpotType
+    {
+        Face,
+        Vehicle,
+        Weapon
+    }
+}
