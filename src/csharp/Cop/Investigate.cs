@@ -728,13 +728,13 @@ namespace ArrestWarrant
                                 {
                                     switch (crime)
                                     {
-                                        case TrafficCrime.DriftingAtHighSpeed:
-                                        case TrafficCrime.RunningRedLight:
-                                        case TrafficCrime.Running75PlusAI:
-                                        case TrafficCrime.ReversingWounded:
-                                        case TrafficCrime.ReversingHurtPed:
-                                        case TrafficCrime.ReversingHitPed:
-                                        case TrafficCrime.ReversingHurtPlayer:
+                                        case TrafficCrime.RanLight:
+                                        case TrafficCrime.OffRoad:
+                                        case TrafficCrime.WrongWay:
+                                        case TrafficCrime.HitPed:
+                                        case TrafficCrime.HitCar:
+                                        case TrafficCrime.HitWall:
+                                        case TrafficCrime.HitObject:
                                             cop.Ped.SayAmbientSpeech("PULLED_OVER_RECKLESS");
                                             break;
                                         case TrafficCrime.Speeding:
