@@ -124,7 +124,7 @@ namespace ArrestWarrant
 
         private void CheckForStolenVehicles()
         {
-            if (!Main.PlayerVehicle.Exists())
+            if (!Game.Exists(Main.PlayerVehicle))
             {
                 tempCarjackedOwnerList.Clear();
                 return;
@@ -145,7 +145,7 @@ namespace ArrestWarrant
                     if (Main.PlayerState.Activity == PlayerActivity.Carjacking)
                     {
                         carjackedVehicles.Add(Main.PlayerVehicle, 0);
-                        carjackedOwnerList.Add(tempCarjackedOwnerList);
+                        carjackedOwnerList.Add(new List<Ped>(tempCarjackedOwnerList));
                     }
                     else if (Main.PlayerState.Activity == PlayerActivity.Hotwiring)
                     {
@@ -202,7 +202,7 @@ namespace ArrestWarrant
                     {                        
                         Vehicles.Add(v, 1);
                         if (Main.INI.ShowMsg_VehicleStolen 
-                            && Main.PlayerVehicle.Exists()
+                            && Game.Exists(Main.PlayerVehicle)
                             && v == Main.PlayerVehicle)
                         {
                             Main.HUD.ShowMsgAndWait("Stolen vehicle reported");
@@ -227,7 +227,7 @@ namespace ArrestWarrant
                     {
                         Vehicles.Add(v, 1);
                         if (Main.INI.ShowMsg_VehicleStolen
-                            && Main.PlayerVehicle.Exists()
+                            && Game.Exists(Main.PlayerVehicle)
                             && v == Main.PlayerVehicle)
                         {
                             Main.HUD.ShowMsgAndWait("Stolen vehicle reported");
@@ -268,7 +268,7 @@ namespace ArrestWarrant
                 if (v.Exists())
                 {
                     var driver = v.GetPedOnSeat(VehicleSeat.Driver);
-                    if (driver.Exists())
+                    if (Game.Exists(driver))
                     {
                         foreach (var passenger in carjackedOwnerList[i])
                         {
