@@ -111,6 +111,7 @@ namespace ArrestWarrant
             }
 
             PlayerVehicle = PlayerPed.CurrentVehicle;
+            World.Update();
             PlayerState.Update();
             CopMgr.Update();
             Chase.Update();
