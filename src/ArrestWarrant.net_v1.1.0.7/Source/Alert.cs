@@ -497,13 +497,13 @@ namespace ArrestWarrant
                 }
             }
             if ((int)mostLethalWeapon == -1) { return 0; }
-            if (mostLethalWeapon == Main.PlayerPed.Weapons.AnyThrown) { return Main.INI.ExplosiveAlert; }
-            if (mostLethalWeapon == Weapon.Melee_Knife) { return Main.INI.KnifeAlert; }
-            if (mostLethalWeapon == Main.PlayerPed.Weapons.AnyMelee) { return Main.INI.OtherMeleeAlert; }
+            if (mostLethalWeapon == Main.PlayerPed.Weapons.AnyThrown) { return Main.INI.InventoryExplosiveAlert; }
+            if (mostLethalWeapon == Weapon.Melee_Knife) { return Main.INI.InventoryKnifeAlert; }
+            if (mostLethalWeapon == Main.PlayerPed.Weapons.AnyMelee) { return Main.INI.InventoryOtherMeleeAlert; }
             if (volume == 0.0f) { return 0; }
-            if (volume < 0.02f) { return Main.INI.SmallGunAlert; }
-            else if (volume < 0.04f) { return Main.INI.MediumGunAlert; }
-            else { return Main.INI.LargeGunAlert; }
+            if (volume < 0.02f) { return Main.INI.InventorySmallGunAlert; }
+            else if (volume < 0.04f) { return Main.INI.InventoryMediumGunAlert; }
+            else { return Main.INI.InventoryLargeGunAlert; }
         }
         
         // Reckless driving
