@@ -89,7 +89,7 @@ namespace ArrestWarrant
         {
             if (numFlashes == 0 || !Game.Exists(blip)) { return; }
             
-            if (blip.Color == BlipColor.BountyTarget || blip.Color == BlipColor.Green || blip.Color == BlipColor.Red)
+            if (blip.Color == GetColor())
             { blip.Color = blipFlashColor; }
             else { blip.Color = GetColor(); numFlashes--;}
         }
