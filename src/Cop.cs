@@ -371,11 +371,11 @@ namespace ArrestWarrant
             }
             if (Main.World.IsNight)
             {
-                chance -= Main.INI.Weight_Night;
+                chance += Main.INI.Weight_Night;
             }
             if (Main.World.IsRaining)
             {
-                chance -= Main.INI.Weight_Rain;
+                chance += Main.INI.Weight_Rain;
             }
 
             if (Helpers.GetRandomNum(1, 100) <= chance)
