@@ -15,7 +15,7 @@ static class Program
 {
     static Ped me;
     static Vehicle car;
-    static int textsShown;
+    static int textsShown, second;
     static string lastDrawn = "nothing";
     static readonly Dictionary<object, string> shown = new Dictionary<object, string>();
 
@@ -129,9 +129,15 @@ static class Program
             foreach (string phrase in ped.Speech) Console.WriteLine(time + who + " says: " + phrase);
             ped.Speech.Clear();
         }
-        if (Host.Now % 1000 == 0)
+        if (Host.Now / 1000 != second)
         {
+            second = Host.Now / 1000;
             foreach (Blip blip in World.Blips) Changed(blip, time + "blip: " + blip.Name + ", " + blip.Color + ", " + blip.Display + " at (" + blip.Position + ")");
+            foreach (Blip gone in shown.Keys.OfType<Blip>().Where(b => !b.Exists()).ToList())
+            {
+                Console.WriteLine(time + "blip gone: " + gone.Name);
+                shown.Remove(gone);
+            }
             Changed(me, time + "player: wanted level " + Game.LocalPlayer.WantedLevel + ", $" + Game.LocalPlayer.Money + ", holding " + (Weapon)me.Weapons.Current
                 + (me.CurrentVehicle != null ? ", in a " + me.CurrentVehicle.Name : ", on foot"));
         }
