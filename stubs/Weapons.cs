@@ -6,8 +6,8 @@ namespace GTA
 {
     public enum Weapon
     {
-        Unarmed, Melee_BaseballBat, Melee_Knife, Thrown_Grenade, Handgun_Glock, Handgun_DesertEagle,
-        Shotgun_Basic, SMG_Uzi, Rifle_AK47, Sniper_Rifle, Heavy_RocketLauncher, Misc_Object, Parachute
+        Unarmed, Melee_BaseballBat, Melee_Knife, Thrown_Grenade, Handgun_Glock, Handgun_DesertEagle, Shotgun_Basic, Rifle_AK47,
+        Misc_Object, Parachute
     }
 
     public enum WeaponSlot { Unarmed, Melee, Handgun, Shotgun, SMG, Rifle, Sniper, Heavy, Thrown, Special }
@@ -23,7 +23,7 @@ namespace GTA
             Type = type;
         }
 
-        public Weapon Type { get; private set; }
+        internal Weapon Type { get; private set; }
         public bool isPresent { get { return Ammo > 0; } }
 
         public int Ammo
@@ -46,7 +46,7 @@ namespace GTA
         internal readonly Dictionary<Weapon, int> Ammo = new Dictionary<Weapon, int>();
         internal Weapon CurrentType;
 
-        public static WeaponSlot SlotOf(Weapon weapon)
+        private static WeaponSlot SlotOf(Weapon weapon)
         {
             switch (weapon)
             {
@@ -54,10 +54,7 @@ namespace GTA
                 case Weapon.Thrown_Grenade: return WeaponSlot.Thrown;
                 case Weapon.Handgun_Glock: case Weapon.Handgun_DesertEagle: return WeaponSlot.Handgun;
                 case Weapon.Shotgun_Basic: return WeaponSlot.Shotgun;
-                case Weapon.SMG_Uzi: return WeaponSlot.SMG;
                 case Weapon.Rifle_AK47: return WeaponSlot.Rifle;
-                case Weapon.Sniper_Rifle: return WeaponSlot.Sniper;
-                case Weapon.Heavy_RocketLauncher: return WeaponSlot.Heavy;
                 case Weapon.Unarmed: return WeaponSlot.Unarmed;
                 default: return WeaponSlot.Special;
             }

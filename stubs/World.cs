@@ -7,7 +7,7 @@ namespace GTA
 {
     public enum Weather { Sunny, Raining, ThunderStorm }
     public enum PedType { CivMale, Cop }
-    public enum RelationshipGroup { Civillian, Cop }
+    public enum RelationshipGroup { Civilian, Cop }
     public enum VehicleSeat { Driver = -1, RightFront = 0, LeftRear = 1, RightRear = 2 }
     public enum DoorLock { None, CanBeBrokenInto }
     public enum Bone { RightHand }
@@ -159,7 +159,7 @@ namespace GTA
             World.Peds.Add(this);
         }
 
-        public Model Model { get; set; }
+        public Model Model { get; private set; }
         public Vector3 Position { get; set; }
         public float Heading { get; set; }
         public Vector3 Velocity { get; set; }
@@ -221,7 +221,7 @@ namespace GTA
             World.Vehicles.Add(this);
         }
 
-        public Model Model { get; set; }
+        public Model Model { get; private set; }
         public string Name { get; set; }
         public Vector3 Position { get; set; }
         public float Heading { get; set; }
@@ -244,8 +244,8 @@ namespace GTA
 
     public class Group
     {
-        public List<Ped> Members { get; } = new List<Ped>();
-        public bool isMember(Ped ped) { return Members.Contains(ped); }
+        private readonly List<Ped> members = new List<Ped>();
+        public bool isMember(Ped ped) { return members.Contains(ped); }
     }
 
     public class Player
@@ -293,15 +293,8 @@ namespace GTA
 
     public class Object : HandleObject
     {
-        public Object(Model model, Vector3 position)
-        {
-            Model = model;
-            Position = position;
-            World.Objects.Add(this);
-        }
+        public Object(Model model, Vector3 position) { World.Objects.Add(this); }
 
-        public Model Model { get; private set; }
-        public Vector3 Position { get; set; }
         public Ped AttachedTo { get; private set; }
 
         public void AttachToPed(Ped ped, Bone bone, Vector3 positionOffset, Vector3 rotationOffset) { AttachedTo = ped; }

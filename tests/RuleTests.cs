@@ -68,6 +68,39 @@ namespace ArrestWarrant.Tests
             Assert.Equal(colour, World.Blips.Single().Color);
         }
 
+        [Theory]
+        [InlineData("running", 10)]
+        [InlineData("jumping", 5)]
+        [InlineData("climbing", 10)]
+        [InlineData("bumping", 10)]
+        [InlineData("dead body", 20)]
+        [InlineData("emergency vehicle", 70)]
+        public void CopAlert_ForWhatTheCopSeesThePlayerDo(string seen, int alert)
+        {
+            var play = new Play("[WEIGHTED ALERT EVENTS]\nWeight_LowNotoriety=0\nWeight_Vehicle=0\n");
+            Ped cop = play.Cop(0, 3);
+            Play.SeeEachOther();
+            Play.Answer("HAS_CHAR_SPOTTED_CHAR", true);
+            switch (seen)
+            {
+                case "running": play.Me.Velocity = new Vector3(0, 5, 0); break;
+                case "jumping": play.Me.isInAir = true; break;
+                case "climbing": Play.Answer("IS_PED_CLIMBING", true); break;
+                case "bumping":
+                    play.Me.Velocity = new Vector3(0, 1, 0);
+                    World.CreatePed(new Model(7), new Vector3(0, 0.3f, 0)).isRagdoll = true;
+                    break;
+                case "dead body": World.CreatePed(new Model(7), new Vector3(1, 0, 0)).Health = 0; break;
+                default:
+                    play.Me.SetVehicle(play.Car());
+                    Play.Answer("IS_CHAR_IN_ANY_POLICE_VEHICLE", true);
+                    break;
+            }
+            play.Start();
+            play.Wait(2);                                   // two ticks: a jump is seen once, a bump only once the player's speed is known
+            Assert.Equal(alert, play.Tracked(cop).Alert.Level);
+        }
+
         [Fact]
         public void AlertIndicator_FlashAlternatesWithTheAlertColour_AndEndsOnIt()
         {
@@ -289,6 +322,22 @@ namespace ArrestWarrant.Tests
             play.Wait(4);
             Assert.Contains("Vehicle identified for past 1-star crime", Host.Texts);
             Assert.Equal(1, Game.LocalPlayer.WantedLevel);
+        }
+
+        [Fact]
+        public void Chase_InACar_TheCopThatSeesItMarksTheVehicleWanted()
+        {
+            var play = new Play("[COP BEHAVIOR]\nVehicleID_ChanceMultiplier=100\n");
+            Vehicle car = play.Car();
+            play.Me.SetVehicle(car);
+            play.Cop(0, 8);
+            Play.SeeEachOther();
+            play.Start();
+            play.Wait(1);
+            Game.LocalPlayer.WantedLevel = 2;
+            play.Wait(6);
+            Assert.Contains("Vehicle identified for new 2-star crime", Host.Texts);
+            Assert.Equal(2, Main.Warrant.GetVehicleWantedLevel(car));
         }
 
         [Fact]
