@@ -110,9 +110,7 @@ namespace ArrestWarrant.Tests
         public void CopAlert_RisesWithAWeaponSeen_FlashesItsBlip_AndDrainsWhenNothingHappens()
         {
             var play = new Play();
-            Ped cop = play.Cop(3, 4);
-            play.Hold(Weapon.Melee_Knife);
-            Play.SeeEachOther();
+            Ped cop = play.CopSeesMeHolding(Weapon.Melee_Knife, 3, 4);
             play.Start();
             play.Wait(1);
 
@@ -154,9 +152,7 @@ namespace ArrestWarrant.Tests
         public void IllegalWeapon_SpottedByACop_GivesAStar()
         {
             var play = new Play("[COP BEHAVIOR]\nSpotChancePerSec_SmallGun=200\n");
-            Ped cop = play.Cop(3, 4);
-            play.Hold(Weapon.Handgun_Glock);
-            Play.SeeEachOther();
+            Ped cop = play.CopSeesMeHolding(Weapon.Handgun_Glock, 3, 4);
             play.Start();
             play.Wait(1);
 
@@ -170,9 +166,7 @@ namespace ArrestWarrant.Tests
         public void Investigation_FollowsTellsToStop_SearchesWhenLost_ThenGivesUp()
         {
             var play = new Play("[WEIGHTED ALERT EVENTS]\nKnifeAlert=60\n");
-            Ped cop = play.Cop(0, 12);
-            play.Hold(Weapon.Melee_Knife);
-            Play.SeeEachOther();
+            Ped cop = play.CopSeesMeHolding(Weapon.Melee_Knife, 0, 12);
             World.Streets.Add(new Vector3(500, 500, 0));
             play.Start();
             play.Wait(3);
@@ -198,9 +192,7 @@ namespace ArrestWarrant.Tests
         public void Interrogation_AsksForId_ThenFailsWithAStarForNoncompliance()
         {
             var play = new Play("[WEIGHTED ALERT EVENTS]\nKnifeAlert=100\n");
-            Ped cop = play.Cop(0, 2);
-            play.Hold(Weapon.Melee_Knife);
-            Play.SeeEachOther();
+            Ped cop = play.CopSeesMeHolding(Weapon.Melee_Knife, 0, 2);
             bool frozen = false;
             Host.After(2050, () => frozen = play.Me.FreezePosition && !Game.LocalPlayer.CanControlCharacter);
             play.Start();

@@ -55,6 +55,14 @@ namespace ArrestWarrant.Tests
             return cop;
         }
 
+        /// <summary>A cop at (x, y), and the player holding that weapon, see each other.</summary>
+        public Ped CopSeesMeHolding(Weapon weapon, float x, float y)
+        {
+            Hold(weapon);
+            SeeEachOther();
+            return Cop(x, y);
+        }
+
         public Cop Tracked(Ped cop) { return Main.CopMgr.GetCopFromPed(cop); }
 
         public Vehicle Car() { return new Vehicle(new Model(2), new Vector3(-3, 0, 0)) { Name = "SULTAN" }; }

@@ -239,9 +239,7 @@ namespace ArrestWarrant.Tests
         public void Interrogation_FailsWhenThePlayerWalksAway()
         {
             var play = new Play("[WEIGHTED ALERT EVENTS]\nKnifeAlert=100\n");
-            Ped cop = play.Cop(0, 2);
-            play.Hold(Weapon.Melee_Knife);
-            Play.SeeEachOther();
+            Ped cop = play.CopSeesMeHolding(Weapon.Melee_Knife, 0, 2);
             play.Start();
             play.Wait(3);
             Assert.Equal(CopActivity.Interrogating, play.Tracked(cop).Status);
@@ -344,9 +342,7 @@ namespace ArrestWarrant.Tests
         public void NightAndRain_FollowTheGame_AndLowerTheAlertASightingGives()
         {
             var play = new Play("[WEIGHTED ALERT EVENTS]\nKnifeAlert=30\nWeight_Rain=-3\n");
-            Ped cop = play.Cop(3, 4);
-            play.Hold(Weapon.Melee_Knife);
-            Play.SeeEachOther();
+            Ped cop = play.CopSeesMeHolding(Weapon.Melee_Knife, 3, 4);
             play.Start();
             play.Wait(1);
             Assert.Equal(18, play.Tracked(cop).Alert.Change);
@@ -375,9 +371,7 @@ namespace ArrestWarrant.Tests
         {
             var play = new Play("[COP BEHAVIOR]\nSpotChancePerSec_SmallGun=150\n[WEIGHTED ALERT EVENTS]\nWeight_Night=-200\n");
             World.CurrentDate = World.CurrentDate.AddHours(11);
-            play.Cop(3, 4);
-            play.Hold(Weapon.Handgun_Glock);
-            Play.SeeEachOther();
+            play.CopSeesMeHolding(Weapon.Handgun_Glock, 3, 4);
             play.Start();
             play.Wait(5);
             Assert.DoesNotContain("Crime spotted: Illegal Weapon", Host.Texts);
