@@ -66,7 +66,7 @@ namespace ArrestWarrant.Tests
         public void ShowStarsKey_InAVehicle_DrawsWarrantAndVehicleStars_ThenHidesThem()
         {
             var play = new Play("", 1, 0, 0, 0, 0, 0);
-            play.Me.SetVehicle(play.Car());
+            play.InACar();
             play.Start();
             play.Wait(5);
             Assert.Empty(Host.LastFrame.Items);
@@ -136,8 +136,7 @@ namespace ArrestWarrant.Tests
         {
             var play = new Play();
             play.Cop(0, 10);
-            Vehicle car = play.Car();
-            play.Me.SetVehicle(car);
+            Vehicle car = play.InACar();
             car.Speed = 35;
             Play.SeeEachOther();
             Play.Answer("GET_TIME_SINCE_PLAYER_RAN_LIGHT", 0);

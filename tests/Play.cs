@@ -67,6 +67,21 @@ namespace ArrestWarrant.Tests
 
         public Vehicle Car() { return new Vehicle(new Model(2), new Vector3(-3, 0, 0)) { Name = "SULTAN" }; }
 
+        /// <summary>The player sits in a car of his own.</summary>
+        public Vehicle InACar()
+        {
+            Vehicle car = Car();
+            Me.SetVehicle(car);
+            return car;
+        }
+
+        /// <summary>The game reports the player running a red light for that much game time from now.</summary>
+        public static void RunsALightFor(int ms)
+        {
+            int until = Host.Now + ms;
+            Function.Answers["GET_TIME_SINCE_PLAYER_RAN_LIGHT"] = args => Host.Now < until ? 0 : -1;
+        }
+
         public void Hold(Weapon weapon)
         {
             Me.Weapons[weapon].Ammo = 30;

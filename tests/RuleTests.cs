@@ -92,7 +92,7 @@ namespace ArrestWarrant.Tests
                     break;
                 case "dead body": World.CreatePed(new Model(7), new Vector3(1, 0, 0)).Health = 0; break;
                 default:
-                    play.Me.SetVehicle(play.Car());
+                    play.InACar();
                     Play.Answer("IS_CHAR_IN_ANY_POLICE_VEHICLE", true);
                     break;
             }
@@ -222,11 +222,10 @@ namespace ArrestWarrant.Tests
         {
             var play = new Play(speeding ? "[UNWEIGHTED ALERT EVENTS]\nDriving_Speeding=100\n" : "[UNWEIGHTED ALERT EVENTS]\nDriving_RanLight=100\n");
             Ped cop = play.Cop(0, 2);
-            Vehicle car = play.Car();
-            play.Me.SetVehicle(car);
+            Vehicle car = play.InACar();
             Play.SeeEachOther();
             if (speeding) car.Speed = 35;
-            else GTA.Native.Function.Answers["GET_TIME_SINCE_PLAYER_RAN_LIGHT"] = args => Host.Now < 1500 ? 0 : -1;
+            else Play.RunsALightFor(1500);
             Host.After(1500, () => car.Speed = 0);
             play.Start();
             play.Wait(6);
@@ -315,8 +314,7 @@ namespace ArrestWarrant.Tests
 
             play.Cop(0, 8);
             Play.SeeEachOther();
-            int until = Host.Now + 1500;
-            GTA.Native.Function.Answers["GET_TIME_SINCE_PLAYER_RAN_LIGHT"] = args => Host.Now < until ? 0 : -1;
+            Play.RunsALightFor(1500);
             play.Wait(4);
             Assert.Contains("Vehicle identified for past 1-star crime", Host.Texts);
             Assert.Equal(1, Game.LocalPlayer.WantedLevel);
@@ -326,8 +324,7 @@ namespace ArrestWarrant.Tests
         public void Chase_InACar_TheCopThatSeesItMarksTheVehicleWanted()
         {
             var play = new Play("[COP BEHAVIOR]\nVehicleID_ChanceMultiplier=100\n");
-            Vehicle car = play.Car();
-            play.Me.SetVehicle(car);
+            Vehicle car = play.InACar();
             play.Cop(0, 8);
             Play.SeeEachOther();
             play.Start();
