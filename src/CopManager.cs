@@ -488,6 +488,7 @@ namespace ArrestWarrant
         public void FailInterrogation()
         {
             AbortInterrogation();
+            List<Cop> questioning = Cops.FindAll(c => c.Status == CopActivity.Interrogating || c.Status == CopActivity.WatchingInterrogation);
 
             if (Main.Chase.HighAlertSecs > 0)
             {
@@ -505,8 +506,7 @@ namespace ArrestWarrant
 
             foreach (Cop cop in Cops)
             {
-                if (cop.Status == CopActivity.Interrogating 
-                    || cop.Status == CopActivity.WatchingInterrogation)
+                if (questioning.Contains(cop))
                 {
                     if (Game.Exists(cop.Ped))
                     {

@@ -190,7 +190,7 @@ namespace ArrestWarrant.Tests
         [Fact]
         public void Interrogation_AsksForId_ThenFailsWithAStarForNoncompliance()
         {
-            var play = new Play("[WEIGHTED ALERT EVENTS]\nKnifeAlert=100\n");
+            var play = new Play("[WEIGHTED ALERT EVENTS]\nKnifeAlert=100\n[COP BEHAVIOR]\nFaceID_ChanceMultiplier=0\n");
             Ped cop = play.CopSeesMeHolding(Weapon.Melee_Knife, 0, 2);
             bool frozen = false;
             Host.After(2050, () => frozen = play.Me.FreezePosition && !Game.LocalPlayer.CanControlCharacter);
@@ -205,7 +205,8 @@ namespace ArrestWarrant.Tests
 
             play.Wait(30);
             Assert.Equal("PLACE_HANDS_ON_HEAD", cop.Speech[cop.Speech.IndexOf("WANTED_LEVEL_INC_TO_1") - 1]);
-            Assert.Contains("Crime spotted: Noncompliance", Host.Texts);
+            int noncompliance = Host.Texts.IndexOf("Crime spotted: Noncompliance");
+            Assert.Equal("Identified for new 1-star crime", Host.Texts[noncompliance + 1]);
             Assert.Equal(1, Game.LocalPlayer.WantedLevel);
             Assert.Empty(World.Objects);
         }
