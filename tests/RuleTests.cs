@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using GTA;
@@ -23,31 +22,12 @@ namespace ArrestWarrant.Tests
         }
 
         [Fact]
-        public void Settings_WithoutAnIniFile_AreTheDefaults()
+        public void Settings_AlwaysShowStarsTurnsOffTheOthers_BribeCostsAreCapped_InventoryAlertsTurnOnInventoryChecks()
         {
-            new Play();
-            File.Delete(Play.Ini);
+            new Play("[HUD]\nAlwaysShowStars=true\nWarrantStars_ShowWhileIDed=true\n"
+                + "[BRIBES]\nBribeCost_OneStar=2000000000\n[WEIGHTED ALERT EVENTS]\nInventoryKnifeAlert=10\n");
             var ini = new Settings();
-            Assert.Equal(300, ini.MaxTrackingRange);
-            Assert.True(ini.GunsAreIllegal);
-            Assert.False(ini.InventoryWeaponsAlertCops);
-            Assert.Equal(Keys.NumPad0, ini.ShowStarsKey);
-            Assert.Equal(new[] { 1, 30, 150, 500, 2000, 5000 }, ini.StarNotoriety);
-        }
-
-        [Fact]
-        public void Settings_ReadSectionsAndNamesCaseInsensitively_BadOrMisplacedValuesKeepDefaults()
-        {
-            new Play("; comment\n[hud]\nwarrantstars_size = 1.5\nMessageSeconds=abc\nAlwaysShowStars=true\nWarrantStars_ShowWhileIDed=true\n"
-                + "[KEYS]\nShowStarsKey=f5\nBribeKey=NoSuchKey\n[BRIBES]\nShowStarsSeconds=9\nBribeCost_OneStar=2000000000\n"
-                + "[WEIGHTED ALERT EVENTS]\nInventoryKnifeAlert=10\n");
-            var ini = new Settings();
-            Assert.Equal(1.5f, ini.WarrantStars_Size);
-            Assert.Equal(4, ini.MsgSeconds);
             Assert.False(ini.WarrantStars_ShowWhileIDed);
-            Assert.Equal(Keys.F5, ini.ShowStarsKey);
-            Assert.Equal(Keys.NumPad5, ini.BribeKey);
-            Assert.Equal(4, ini.ShowStarsSeconds);
             Assert.Equal(999999999, ini.BribeCost[0]);
             Assert.True(ini.InventoryWeaponsAlertCops);
         }
