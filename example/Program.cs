@@ -13,7 +13,7 @@ using GTA.Native;
 
 static class Program
 {
-    static Ped me;
+    static Ped me, driver;
     static Vehicle car;
     static int textsShown, second;
     static string lastDrawn = "nothing";
@@ -31,6 +31,7 @@ static class Program
         Model.WeaponModels[Weapon.Handgun_Glock] = new Model(3) { Dimensions = new Vector3(0.2f, 0.05f, 0.15f) };
         Model.WeaponModels[Weapon.Shotgun_Basic] = new Model(4) { Dimensions = new Vector3(1.0f, 0.1f, 0.3f) };
         Model.WeaponModels[Weapon.Rifle_AK47] = new Model(5) { Dimensions = new Vector3(1.0f, 0.15f, 0.3f) };
+        Model.WeaponModels[Weapon.Handgun_DesertEagle] = new Model(6) { Dimensions = new Vector3(0.27f, 0.05f, 0.15f) };
         Host.Start(typeof(ArrestWarrant.Main));
         Report();
 
@@ -56,6 +57,7 @@ static class Program
         if (w.Length == 1 && ParseKey(w[0], out key)) Host.Press(key);
         else if (w.Length == 2 && w[0] == "down" && ParseKey(w[1], out key)) Host.KeyDown(key);
         else if (w.Length == 2 && w[0] == "up" && ParseKey(w[1], out key)) Host.KeyUp(key);
+        else if (w.Length == 4 && w[0] == "street") World.Streets.Add(new Vector3(Number(w[1]), Number(w[2]), Number(w[3])));
         else if (w.Length == 4 && w[0] == "at") me.Position = new Vector3(Number(w[1]), Number(w[2]), Number(w[3]));
         else if (w.Length == 2 && w[0] == "speed")
         {
@@ -74,8 +76,15 @@ static class Program
             me.isGettingIntoAVehicle = true;
             for (int ms = 0; ms < 1000; ms += Host.FrameMs) Frame();
             me.isGettingIntoAVehicle = false;
+            if (driver != null) driver.SetVehicle(null);
             me.SetVehicle(car);
         }
+        else if (w.Length == 1 && w[0] == "driver")
+        {
+            driver = World.CreatePed(new Model(7), car.Position);
+            driver.SetVehicle(car);
+        }
+        else if (w.Length == 2 && w[0] == "driver" && w[1] == "gone" && driver != null) driver.Delete();
         else if (w.Length == 1 && w[0] == "out")
         {
             car.Speed = 0;
