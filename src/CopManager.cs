@@ -488,7 +488,8 @@ namespace ArrestWarrant
         public void FailInterrogation()
         {
             AbortInterrogation();
-            List<Cop> questioning = Cops.FindAll(c => c.Status == CopActivity.Interrogating || c.Status == CopActivity.WatchingInterrogation);
+            List<Cop> questioning = Cops.FindAll(cop => cop.Status == CopActivity.Interrogating
+                || cop.Status == CopActivity.WatchingInterrogation);
 
             if (Main.Chase.HighAlertSecs > 0)
             {
