@@ -314,7 +314,7 @@ namespace ArrestWarrant
                 return;
             }
 
-            int chance = 0;
+            long chance = 0;
 
             if (thingSeen == SpotType.Face)
             {

@@ -354,5 +354,17 @@ namespace ArrestWarrant.Tests
             Assert.DoesNotContain("Crime spotted: Illegal Weapon", Host.Texts);
             Assert.Equal(0, Game.LocalPlayer.WantedLevel);
         }
+
+        [Fact]
+        public void InterrogatingCop_SpotsAHeldGunForCertain_EvenWithARainBonus()
+        {
+            var play = new Play("[COP BEHAVIOR]\nSpotChancePerSec_SmallGun=-20\nFaceID_ChanceMultiplier=0\n[WEIGHTED ALERT EVENTS]\nWeight_Rain=5\n");
+            World.Weather = Weather.Raining;
+            Ped cop = play.CopSeesMeHolding(Weapon.Handgun_Glock, 0, 2);
+            play.Start();
+            play.Wait(8);
+            Assert.Contains("ASK_FOR_ID", cop.Speech);
+            Assert.Contains("Crime spotted: Illegal Weapon", Host.Texts);
+        }
     }
 }
