@@ -257,26 +257,36 @@ namespace ArrestWarrant.Tests
         }
 
         [Fact]
-        public void CarjackedCar_LeftByThePlayer_IsStillTrackedAndReported()
+        public void CarjackedCars_LeftByThePlayer_AreStillTracked_EachReportedOnceItsOwnOwnerIsGone()
         {
             var play = new Play("[THEFT REPORTING]\nStolenVehicle_ReportChancePerSec=100\nCarjackedVehicle_MinSecs=3\n");
-            Vehicle car = play.Car();
-            Ped owner = World.CreatePed(new Model(7), car.Position);
-            owner.SetVehicle(car);
             play.Start();
             play.Wait(1);
-            play.Me.CurrentVehicle = car;
-            play.Me.isGettingIntoAVehicle = true;
-            play.Wait(1);
-            owner.SetVehicle(null);
-            play.Me.isGettingIntoAVehicle = false;
-            play.Me.SetVehicle(car);
-            play.Wait(1);
-
-            play.Me.SetVehicle(null);
-            owner.Delete();
+            Func<Vehicle, Ped> carjack = car =>
+            {
+                Ped owner = World.CreatePed(new Model(7), car.Position);
+                owner.SetVehicle(car);
+                play.Me.CurrentVehicle = car;
+                play.Me.isGettingIntoAVehicle = true;
+                play.Wait(1);
+                owner.SetVehicle(null);
+                play.Me.isGettingIntoAVehicle = false;
+                play.Me.SetVehicle(car);
+                play.Wait(1);
+                play.Me.SetVehicle(null);
+                return owner;
+            };
+            Vehicle first = play.Car(), second = play.Car(), third = play.Car();
+            Ped firstOwner = carjack(first), secondOwner = carjack(second);
+            firstOwner.Delete();
             play.Wait(4);
-            Assert.Equal(1, Main.Warrant.GetVehicleWantedLevel(car));
+            Assert.Equal(1, Main.Warrant.GetVehicleWantedLevel(first));
+
+            carjack(third);                                 // takes the place the reported first car left
+            secondOwner.Delete();
+            play.Wait(4);
+            Assert.Equal(1, Main.Warrant.GetVehicleWantedLevel(second));
+            Assert.Equal(0, Main.Warrant.GetVehicleWantedLevel(third));
         }
 
         [Fact]

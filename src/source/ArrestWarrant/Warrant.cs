@@ -145,7 +145,7 @@ namespace ArrestWarrant
                     if (Main.PlayerState.Activity == PlayerActivity.Carjacking)
                     {
                         carjackedVehicles.Add(Main.PlayerVehicle, 0);
-                        carjackedOwnerList.Add(new List<Ped>(tempCarjackedOwnerList));
+                        carjackedOwnerList.Insert(carjackedVehicles.Keys.ToList().IndexOf(Main.PlayerVehicle), new List<Ped>(tempCarjackedOwnerList));
                     }
                     else if (Main.PlayerState.Activity == PlayerActivity.Hotwiring)
                     {
