@@ -305,7 +305,7 @@ namespace ArrestWarrant
                 int variation = Function.Call<int>("GET_CHAR_DRAWABLE_VARIATION", Main.PlayerPed, 1);
                 bool maskOrBalaclava = (variation == 14);
 
-                if (maskOrBalaclava)
+                if (!maskOrBalaclava)
                 {
                     foreach (Cop cop in Main.CopMgr.Cops)
                     {

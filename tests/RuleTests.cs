@@ -256,6 +256,21 @@ namespace ArrestWarrant.Tests
             Assert.Equal(keepsWeapons, play.Me.Weapons.inSlot(WeaponSlot.Handgun).isPresent);
         }
 
+        [Theory]
+        [InlineData(0, true)]
+        [InlineData(14, false)]
+        public void ChaseStart_AtFourStars_IdentifiesThePlayerUnlessMasked(int variation, bool identified)
+        {
+            var play = new Play();
+            play.Cop(3, 4);
+            Play.Answer("GET_CHAR_DRAWABLE_VARIATION", variation);
+            play.Start();
+            play.Wait(1);
+            Game.LocalPlayer.WantedLevel = 4;
+            play.Wait(1);
+            Assert.Equal(identified, Host.Texts.Contains("Identified for new 4-star crime"));
+        }
+
         [Fact]
         public void CarjackedCars_LeftByThePlayer_AreStillTracked_EachReportedOnceItsOwnOwnerIsGone()
         {
