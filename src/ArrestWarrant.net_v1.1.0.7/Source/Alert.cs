@@ -306,9 +306,9 @@ namespace ArrestWarrant
                 {
                     if (cop.Distance < 1.25f) { nearbyTicks += 2; }
                     else                      { nearbyTicks++; }
-                    if (nearbyTicks > 30)
+                    if (nearbyTicks > 9)
                     {
-                        if (Main.Warrant.Rating >= Main.INI.StarsToRecognizeFace || nearbyTicks > 9)
+                        if (Main.Warrant.Rating >= Main.INI.StarsToRecognizeFace || nearbyTicks > 30)
                         {
                             moreAlert += 2;
                             if (!cop.CanSeePlayer && nearbyTicks % 10 == 0) { cop.Ped.SayAmbientSpeech("FOLLOWED"); }
