@@ -432,6 +432,10 @@ namespace ArrestWarrant
                 {
                     GuessPlayerCoordOnFoot();
                 }
+                if (stuckTicks > 0) // found no position: still stuck
+                {
+                    stuckTicks++;
+                }
                 return;
             }
             else
