@@ -431,7 +431,7 @@ namespace ArrestWarrant
                         && PeakWantedLevel > IDedWantedLevel)
                     {
                         IDedWantedLevel = PeakWantedLevel;
-                        AddCrime(PeakWantedLevel);
+                        Crimes[PeakWantedLevel - 1]++;
                         if (Main.INI.ShowMsg_Identified)
                         {
                             Main.HUD.ShowIDNotification("new " + PeakWantedLevel + "-star crime");
