@@ -41,12 +41,19 @@ static class Program
             string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) continue;
             Console.WriteLine("> " + string.Join(" ", words));
-            if (words[0] == "wait" && words.Length == 2)
+            try
             {
-                for (int ms = 0; ms < Number(words[1]) * 1000; ms += Host.FrameMs) Frame();
-                continue;
+                if (words[0] == "wait" && words.Length == 2)
+                {
+                    for (int ms = 0; ms < Number(words[1]) * 1000; ms += Host.FrameMs) Frame();
+                    continue;
+                }
+                if (!Do(words) && !Host.Command(string.Join(" ", words))) Console.WriteLine("unknown key or command");
             }
-            if (!Do(words) && !Host.Command(string.Join(" ", words))) Console.WriteLine("unknown key or command");
+            catch (Exception e) when (e is FormatException || e is ArgumentException || e is OverflowException)
+            {
+                Console.WriteLine("unknown key or command");
+            }
             Frame();
         }
     }
