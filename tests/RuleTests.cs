@@ -281,12 +281,8 @@ namespace ArrestWarrant.Tests
             {
                 Ped owner = World.CreatePed(new Model(7), car.Position);
                 owner.SetVehicle(car);
-                play.Me.CurrentVehicle = car;
-                play.Me.isGettingIntoAVehicle = true;
-                play.Wait(1);
+                play.GetInto(car);                          // he is out once the player sits in his car
                 owner.SetVehicle(null);
-                play.Me.isGettingIntoAVehicle = false;
-                play.Me.SetVehicle(car);
                 play.Wait(1);
                 play.Me.SetVehicle(null);
                 return owner;
