@@ -118,14 +118,14 @@ namespace ArrestWarrant
 
             if (moreAlert > 0)
             {
-                if (Level + moreAlert <= 100) { Level += moreAlert; }
-                else                          { Level = 100; }
+                if (Level + moreAlert <= AlertLevel.FULL) { Level += moreAlert; }
+                else                          { Level = AlertLevel.FULL; }
                 if (Peak < Level) { Peak = Level; }
                 TicksSeenWithoutAlert = 0;
             }
             else
             {
-                if (cop.CanSeePlayer && Peak < 100) { TicksSeenWithoutAlert++; }
+                if (cop.CanSeePlayer && Peak < AlertLevel.FULL) { TicksSeenWithoutAlert++; }
                 if (Level > 0)
                 {
                     if ((cop.Investigation == null && !cop.CanSeePlayer) || (IsLosingInterest && cop.CanSeePlayer))
@@ -137,7 +137,7 @@ namespace ArrestWarrant
         }
         private void Drain()
         {
-            int drainToLevel = Peak < 30 ? 0 : Main.INI.MinAlertAfterInvestigation;
+            int drainToLevel = Peak < AlertLevel.YELLOW ? 0 : Main.INI.MinAlertAfterInvestigation;
             if (drainToLevel < Level)
             {
                 if (Level - drainToLevel >= Main.INI.AlertDrainPerSec)
@@ -147,7 +147,7 @@ namespace ArrestWarrant
         }
         private bool CheckIfWitnessingCrime()
         {
-            if (Level == 100)
+            if (Level == AlertLevel.FULL)
             {
                 if (Main.Chase.HighAlertSecs > 0)
                 { Main.Chase.ResumePrevious(); return true; }
@@ -194,7 +194,7 @@ namespace ArrestWarrant
             {
                 if (Peak > 0)
                 {
-                    if (Level < 30 || cop.Ped.isSittingInVehicle())
+                    if (Level < AlertLevel.YELLOW || cop.Ped.isSittingInVehicle())
                     {
                         int changeDir = Peak * 3;
                         if (Level == 0) { changeDir /= 5; }
@@ -244,7 +244,7 @@ namespace ArrestWarrant
 								if (amount >= oldMoreAlert) { moreAlert += oldMoreAlert; }
 								else { moreAlert += amount; }
 								
-								if (cop.Investigation == null && Level + moreAlert >= 30)
+								if (cop.Investigation == null && Level + moreAlert >= AlertLevel.YELLOW)
 								{
 									cop.InheritInvestigation(c.Investigation);
 									if (TicksSeenWithoutAlert < c.Alert.TicksSeenWithoutAlert) { TicksSeenWithoutAlert = c.Alert.TicksSeenWithoutAlert; }
@@ -347,7 +347,7 @@ namespace ArrestWarrant
                     }
 
                     // Driving fast or showing off (if under investigation)
-                    if (cop.Investigation != null && Level >= 75 && cop.IsDistanceGrowing)
+                    if (cop.Investigation != null && Level >= AlertLevel.RED && cop.IsDistanceGrowing)
                     {
                     	if (Main.PlayerVehicle.Speed > 8.0f || (Main.PlayerVehicle.Speed > 3.0f && !cop.Ped.isInVehicle()))
                         { moreAlert += (int)Main.PlayerVehicle.Speed; }
@@ -386,7 +386,7 @@ namespace ArrestWarrant
                 // Remaining suspicion from an earlier peak
                 if (Peak > Level)
                 {
-                    if (Peak >= 100) { moreAlert += 25; }
+                    if (Peak >= AlertLevel.FULL) { moreAlert += 25; }
                     else             { moreAlert += Peak / 10; }
                 }
 
@@ -546,7 +546,7 @@ namespace ArrestWarrant
                         newRecklessAlert += Main.INI.Driving_WrongWay; RecklessCrimes[2] = true;
                     }
                     if (cop.CanSeePlayer && policeSpeed >= 0.1f
-                        && Main.INI.Driving_HeavyCarDamage > 0 && Level < 75)
+                        && Main.INI.Driving_HeavyCarDamage > 0 && Level < AlertLevel.RED)
                     {
                         if (Main.PlayerVehicle.Health < 400 || Main.PlayerVehicle.EngineHealth < 400.0f)
                         { newRecklessAlert += Main.INI.Driving_HeavyCarDamage; RecklessCrimes[8] = true; }

@@ -47,8 +47,8 @@ namespace ArrestWarrant
         }
         public BlipColor GetColor()
         {
-            if (cop.Alert.Level >= 75) { return BlipColor.BountyHit; }
-            else if (cop.Alert.Level >= 30) { return BlipColor.Yellow; }
+            if (cop.Alert.Level >= AlertLevel.RED) { return BlipColor.BountyHit; }
+            else if (cop.Alert.Level >= AlertLevel.YELLOW) { return BlipColor.Yellow; }
             else if (cop.Alert.Level > 0) { return BlipColor.Blue; }
             else { return BlipColor.White; }
         }

@@ -561,7 +561,7 @@ namespace ArrestWarrant
             // Cop AI
             foreach (Cop cop in Main.CopMgr.Cops)
             {
-                if (cop.Alert.Level >= 100)
+                if (cop.Alert.Level >= AlertLevel.FULL)
                 {
                     cop.Alert.ForceSet(99, true);  // 99 i/o 100, so he's not interrogated next tick
                 }

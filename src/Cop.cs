@@ -269,7 +269,7 @@ namespace ArrestWarrant
                         }    
                         else if (Ped.isSittingInVehicle() && Ped.isAliveAndWell)
                         {
-                            if (Alert.Level >= 30)
+                            if (Alert.Level >= AlertLevel.YELLOW)
                             {
                                 if (IsPlayerInSecondaryVision(Alert.Level, 80 - (int)Distance))
                                 {
@@ -504,7 +504,7 @@ namespace ArrestWarrant
             if (thingSeen == SpotType.Face)
             {
                 HasIdentified = true;
-                Alert.ForceSet(100, true);
+                Alert.ForceSet(AlertLevel.FULL, true);
                 chase.AddCopID();
             }
             else if (thingSeen == SpotType.Vehicle && Game.Exists(Main.PlayerVehicle))
@@ -547,7 +547,7 @@ namespace ArrestWarrant
                     Ped.Task.TurnTo(Main.PlayerPed);
                     Ped.SayAmbientSpeech("SPOT_WEAPON");
                 }
-                Alert.ForceSet(100, true);
+                Alert.ForceSet(AlertLevel.FULL, true);
                 Game.WaitInCurrentScript(2000);
 
                 if (Game.LocalPlayer.WantedLevel == 0)
@@ -589,7 +589,7 @@ namespace ArrestWarrant
         {
             if (Investigation == null)
             {
-                if (Alert.Level >= 30 && (CanSeePlayer || Alert.Status == AlertStatus.Rising))
+                if (Alert.Level >= AlertLevel.YELLOW && (CanSeePlayer || Alert.Status == AlertStatus.Rising))
                 {
                     Investigation = new Investigation(this, Main.PlayerPed.Position, 0, true);
                 }

@@ -406,7 +406,7 @@ namespace ArrestWarrant
 
                         if (Main.INI.AlertIndicatorsFlash)
                         {
-                            if (cop.Alert.Level >= 100)  // this is before interrogation start, so full global alert
+                            if (cop.Alert.Level >= AlertLevel.FULL)  // this is before interrogation start, so full global alert
                             {
                                 cop.Alert.Indicator.SetFlashes(BlipColor.Red, 25);
                             }

@@ -83,7 +83,7 @@ namespace ArrestWarrant
                 return;
             }
 
-            if (cop.Alert.Level < 30) // If cop hasn't been alerted
+            if (cop.Alert.Level < AlertLevel.YELLOW) // If cop hasn't been alerted
             {
                 if (cop.Ped.isSittingInVehicle() || givingUpTicks >= GIVE_UP_STAND_STILL_TICKS)
                 {
@@ -105,7 +105,7 @@ namespace ArrestWarrant
                 DetermineMoveSpeed();
                 ticksSinceThreat++;
 
-                if (cop.Alert.Level == 100 && cop.Distance < 2.5f && !cop.Ped.isInVehicle() && !cop.Ped.isRagdoll && (cop.CanSeePlayer || cop.Status == CopActivity.Investigating && Helpers.CanCharSeeChar(cop.Ped, Main.PlayerPed) || cop.Status == CopActivity.Interrogating || cop.Status == CopActivity.WatchingInterrogation))
+                if (cop.Alert.Level == AlertLevel.FULL && cop.Distance < 2.5f && !cop.Ped.isInVehicle() && !cop.Ped.isRagdoll && (cop.CanSeePlayer || cop.Status == CopActivity.Investigating && Helpers.CanCharSeeChar(cop.Ped, Main.PlayerPed) || cop.Status == CopActivity.Interrogating || cop.Status == CopActivity.WatchingInterrogation))
                 {
                     PerformInterrogation();
                 }
@@ -126,9 +126,9 @@ namespace ArrestWarrant
                 }
                 else if (cop.CanSeePlayer)
                 {
-                    if (cop.Alert.Level >= 75)
+                    if (cop.Alert.Level >= AlertLevel.RED)
                     {
-                        if ((cop.Distance > Main.INI.Investigation_RedAlertRange) || cop.Alert.Level == 100 || !CanStandInCurrentPosition(cop.Ped))
+                        if ((cop.Distance > Main.INI.Investigation_RedAlertRange) || cop.Alert.Level == AlertLevel.FULL || !CanStandInCurrentPosition(cop.Ped))
                         {
                             TailPlayer();
                         }
@@ -162,7 +162,7 @@ namespace ArrestWarrant
                 {
                     if(Helpers.IsDriver(cop.Ped, cop.Car))
                     {
-                        if(cop.Alert.Level >= 75)
+                        if(cop.Alert.Level >= AlertLevel.RED)
                         {
                             cop.Car.SirenActive = true;
                         }
@@ -196,7 +196,7 @@ namespace ArrestWarrant
             {
                 if (Game.Exists(Main.PlayerVehicle))
                 {
-                    if (Main.PlayerState.Speed < 5.0f && cop.Distance <= 15.0f && cop.CanSeePlayer && (cop.Alert.Level >= 75 || !cop.Ped.isSittingInVehicle()))
+                    if (Main.PlayerState.Speed < 5.0f && cop.Distance <= 15.0f && cop.CanSeePlayer && (cop.Alert.Level >= AlertLevel.RED || !cop.Ped.isSittingInVehicle()))
                     {
                         FollowPlayerOnFoot();
                     }
@@ -205,7 +205,7 @@ namespace ArrestWarrant
                         FollowPlayerInCar();
                     }
                 }
-                else if (cop.Alert.Level >= 75 || !cop.Ped.isSittingInVehicle()) // player on foot, cop in car
+                else if (cop.Alert.Level >= AlertLevel.RED || !cop.Ped.isSittingInVehicle()) // player on foot, cop in car
                 {
 
                     FollowPlayerOnFoot();
@@ -282,7 +282,7 @@ namespace ArrestWarrant
                 speed += 5.0f;
             }
            
-            if (cop.Alert.Level >= 75) // driving aggressively
+            if (cop.Alert.Level >= AlertLevel.RED) // driving aggressively
             {
                 if (Main.PlayerState.Speed > 10.0f) //player driving fast, increase cop speed
                 {
@@ -302,13 +302,13 @@ namespace ArrestWarrant
         }
         private void GoToLocationOnFoot(Vector3 pos)
         {
-            if (Main.PlayerPed.isSittingInVehicle() || (cop.Alert.Level >= 75 && cop.Distance > Main.INI.Investigation_RedAlertRange + 10.0f) ||
-                (cop.Alert.Level < 75 && cop.Distance > Main.INI.Investigation_YellowAlertRange + 10.0f))
+            if (Main.PlayerPed.isSittingInVehicle() || (cop.Alert.Level >= AlertLevel.RED && cop.Distance > Main.INI.Investigation_RedAlertRange + 10.0f) ||
+                (cop.Alert.Level < AlertLevel.RED && cop.Distance > Main.INI.Investigation_YellowAlertRange + 10.0f))
             {
                 IsCatchingUp = true;
             }
-            else if ((cop.Alert.Level >= 75 && cop.Distance < Main.INI.Investigation_RedAlertRange + 5.0f) || 
-                (cop.Alert.Level < 75 && cop.Distance < Main.INI.Investigation_YellowAlertRange + 5.0f))
+            else if ((cop.Alert.Level >= AlertLevel.RED && cop.Distance < Main.INI.Investigation_RedAlertRange + 5.0f) || 
+                (cop.Alert.Level < AlertLevel.RED && cop.Distance < Main.INI.Investigation_YellowAlertRange + 5.0f))
             {
                 IsCatchingUp = false;
             }
@@ -319,7 +319,7 @@ namespace ArrestWarrant
                     cop.Ped.Task.LeaveVehicle(cop.Ped.CurrentVehicle, true);
                 }
             }
-            else if (IsCatchingUp || LostPlayerTicks > 0 || cop.Alert.Level >= 100)
+            else if (IsCatchingUp || LostPlayerTicks > 0 || cop.Alert.Level >= AlertLevel.FULL)
             {
                 if(LostPlayerTicks > 3 || Main.PlayerState.Speed > 6.0f || cop.Distance > 30.0f)
                 {
@@ -441,7 +441,7 @@ namespace ArrestWarrant
             else
             {
                 
-                if (speed == 0.0f && (!cop.Ped.isSittingInVehicle() || cop.Alert.Level >= 75))
+                if (speed == 0.0f && (!cop.Ped.isSittingInVehicle() || cop.Alert.Level >= AlertLevel.RED))
                 {
                     stuckTicks++;
                 }

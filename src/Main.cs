@@ -144,13 +144,13 @@ namespace ArrestWarrant
                             co.Alert.CalculateRecklessDrivingAlert();
                         }
 
-                        if (co.Alert.Level >= 30 && co.Investigation != null && co.CanSeePlayer)
+                        if (co.Alert.Level >= AlertLevel.YELLOW && co.Investigation != null && co.CanSeePlayer)
                         {
                             if (!Exists(PlayerVehicle) || PlayerVehicle.Speed > 0.5f) 
                             {
                                 if (co.Status != CopActivity.Interrogating && co.Status != CopActivity.WatchingInterrogation && !co.Ped.isGettingIntoAVehicle)
                                 {
-                                    if (co.Alert.Level >= 75 && co.Distance > INI.Investigation_RedAlertRange || co.Distance > INI.Investigation_YellowAlertRange)
+                                    if (co.Alert.Level >= AlertLevel.RED && co.Distance > INI.Investigation_RedAlertRange || co.Distance > INI.Investigation_YellowAlertRange)
                                     {
                                         co.Investigation.TailPlayer();
                                     }
