@@ -531,7 +531,7 @@ namespace ArrestWarrant
                     Ped[] nearPeds = Helpers.GetPeds(Main.PlayerVehicle.Position, 8.0f);
                     if (nearPeds.Any(p => Game.Exists(p) && p.isRagdoll)) // Find a victim
                     {
-                        newRecklessAlert += Main.INI.Driving_HitPerson; RecklessCrimes[3] = true;
+                        newRecklessAlert += Main.INI.Driving_HitPerson; RecklessCrimes[(int)TrafficCrime.HitPed] = true;
                     }
                 }
 
@@ -539,37 +539,37 @@ namespace ArrestWarrant
                 {
                     if (Main.INI.Driving_RanLight > 0 && msRanLight <= fastInterval && msRanLight >= 0)
                     {
-                        newRecklessAlert += Main.INI.Driving_RanLight; RecklessCrimes[0] = true;
+                        newRecklessAlert += Main.INI.Driving_RanLight; RecklessCrimes[(int)TrafficCrime.RanLight] = true;
                     }
                     if (Main.INI.Driving_WrongWay > 0 && msWrongWay <= fastInterval && msWrongWay >= 0)
                     {
-                        newRecklessAlert += Main.INI.Driving_WrongWay; RecklessCrimes[2] = true;
+                        newRecklessAlert += Main.INI.Driving_WrongWay; RecklessCrimes[(int)TrafficCrime.WrongWay] = true;
                     }
                     if (cop.CanSeePlayer && policeSpeed >= 0.1f
                         && Main.INI.Driving_HeavyCarDamage > 0 && Level < AlertLevel.RED)
                     {
                         if (Main.PlayerVehicle.Health < 400 || Main.PlayerVehicle.EngineHealth < 400.0f)
-                        { newRecklessAlert += Main.INI.Driving_HeavyCarDamage; RecklessCrimes[8] = true; }
+                        { newRecklessAlert += Main.INI.Driving_HeavyCarDamage; RecklessCrimes[(int)TrafficCrime.CarDamage] = true; }
                     }
                     if (policeSpeed >= 1.0f)
                     {
                         if (Main.INI.Driving_SpeedingOffRoad > 0 && msPavement <= fastInterval && msPavement >= 0
                             && policeSpeed > Main.INI.Driving_SpeedLimitOffRoad)
-                        { newRecklessAlert += Main.INI.Driving_SpeedingOffRoad; RecklessCrimes[1] = true; }
+                        { newRecklessAlert += Main.INI.Driving_SpeedingOffRoad; RecklessCrimes[(int)TrafficCrime.OffRoad] = true; }
                         if (Main.INI.Driving_HitWall > 0 && msHitBldg <= fastInterval && msHitBldg >= 0)
-                        { newRecklessAlert += Main.INI.Driving_HitWall; RecklessCrimes[5] = true; }
+                        { newRecklessAlert += Main.INI.Driving_HitWall; RecklessCrimes[(int)TrafficCrime.HitWall] = true; }
                         if (Main.INI.Driving_HitObject > 0 && msHitObj <= fastInterval && msHitObj >= 0)
-                        { newRecklessAlert += Main.INI.Driving_HitObject; RecklessCrimes[6] = true; }
+                        { newRecklessAlert += Main.INI.Driving_HitObject; RecklessCrimes[(int)TrafficCrime.HitObject] = true; }
                     }
                     if (Main.INI.Driving_HitCar > 0 && msHitCar <= fastInterval && msHitCar >= 0 && policeSpeed >= 3.0f)
                     {
-                        newRecklessAlert += Main.INI.Driving_HitCar; RecklessCrimes[4] = true;
+                        newRecklessAlert += Main.INI.Driving_HitCar; RecklessCrimes[(int)TrafficCrime.HitCar] = true;
                         if (ticksSinceSawMVA > 25) { cop.Ped.SayAmbientSpeech("REPORT_MVA"); }
                         ticksSinceSawMVA = 0;
                     }
                     // Always do speeding last
                     if (Main.INI.Driving_Speeding > 0 && policeSpeed > Main.INI.Driving_SpeedLimit)
-                    { newRecklessAlert += Main.INI.Driving_Speeding; RecklessCrimes[7] = true; }
+                    { newRecklessAlert += Main.INI.Driving_Speeding; RecklessCrimes[(int)TrafficCrime.Speeding] = true; }
                 }
             }
             // Faster driving is more alarming
@@ -583,15 +583,15 @@ namespace ArrestWarrant
         public static string GetRecklessCrimeNames(bool[] seenRecklessCrimes)
         {
             string crimesMissed = string.Empty;
-            if (seenRecklessCrimes[3]) { AddToList(ref crimesMissed, "Hit Pedestrian"); }
-            if (seenRecklessCrimes[4]) { AddToList(ref crimesMissed, "Hit Vehicle"); }
-            if (seenRecklessCrimes[6]) { AddToList(ref crimesMissed, "Hit Object"); }
-            if (seenRecklessCrimes[5]) { AddToList(ref crimesMissed, "Hit Wall or Pavement"); }
-            if (seenRecklessCrimes[2]) { AddToList(ref crimesMissed, "Wrong Way"); }
-            if (seenRecklessCrimes[0]) { AddToList(ref crimesMissed, "Ran Light"); }
-            if (seenRecklessCrimes[7]) { AddToList(ref crimesMissed, "Speeding"); }
-            if (seenRecklessCrimes[1]) { AddToList(ref crimesMissed, "Off Road"); }
-            if (seenRecklessCrimes[8]) { AddToList(ref crimesMissed, "Unsafe Vehicle"); }
+            if (seenRecklessCrimes[(int)TrafficCrime.HitPed]) { AddToList(ref crimesMissed, "Hit Pedestrian"); }
+            if (seenRecklessCrimes[(int)TrafficCrime.HitCar]) { AddToList(ref crimesMissed, "Hit Vehicle"); }
+            if (seenRecklessCrimes[(int)TrafficCrime.HitObject]) { AddToList(ref crimesMissed, "Hit Object"); }
+            if (seenRecklessCrimes[(int)TrafficCrime.HitWall]) { AddToList(ref crimesMissed, "Hit Wall or Pavement"); }
+            if (seenRecklessCrimes[(int)TrafficCrime.WrongWay]) { AddToList(ref crimesMissed, "Wrong Way"); }
+            if (seenRecklessCrimes[(int)TrafficCrime.RanLight]) { AddToList(ref crimesMissed, "Ran Light"); }
+            if (seenRecklessCrimes[(int)TrafficCrime.Speeding]) { AddToList(ref crimesMissed, "Speeding"); }
+            if (seenRecklessCrimes[(int)TrafficCrime.OffRoad]) { AddToList(ref crimesMissed, "Off Road"); }
+            if (seenRecklessCrimes[(int)TrafficCrime.CarDamage]) { AddToList(ref crimesMissed, "Unsafe Vehicle"); }
             return crimesMissed;
         }
         private static void AddToList(ref string list, string newItem)
