@@ -470,7 +470,7 @@ namespace ArrestWarrant
         }
         private int GetEquippedWeaponAlert()
         {
-            Weapon equippedWeapon = (Weapon)Main.PlayerPed.Weapons.Current;
+            Weapon equippedWeapon = Main.PlayerPed.Weapons.Current;
             if (equippedWeapon == Weapon.Unarmed || equippedWeapon == Weapon.Misc_Object || Main.PlayerPed.isInVehicle())
             { return 0; }
             if (equippedWeapon == Main.PlayerPed.Weapons.AnyThrown) { return Main.INI.ExplosiveAlert; }
@@ -492,8 +492,8 @@ namespace ArrestWarrant
                 WeaponSlot slot = (WeaponSlot)i;
                 if (Main.PlayerPed.Weapons.inSlot(slot).isPresent)
                 {
-                    float v = Helpers.GetWeaponVolume((Weapon)Main.PlayerPed.Weapons.inSlot(slot));
-                    if (volume < v) { volume = v; mostLethalWeapon = (Weapon)Main.PlayerPed.Weapons.inSlot(slot); }
+                    float v = Helpers.GetWeaponVolume(Main.PlayerPed.Weapons.inSlot(slot));
+                    if (volume < v) { volume = v; mostLethalWeapon = Main.PlayerPed.Weapons.inSlot(slot); }
                 }
             }
             if ((int)mostLethalWeapon == -1) { return 0; }

@@ -187,7 +187,7 @@ namespace ArrestWarrant
             int driverIndex = includeDriver ? (int)VehicleSeat.Driver : (int)VehicleSeat.Driver + 1;
             int lastSeatIndex = v.PassengerSeats;
 
-            foreach (VehicleSeat seat in (VehicleSeat[])Enum.GetValues(typeof(VehicleSeat)))
+            foreach (VehicleSeat seat in Enum.GetValues(typeof(VehicleSeat)))
             {
                 if (seat >= (VehicleSeat)driverIndex && seat < (VehicleSeat)lastSeatIndex)
                 {
@@ -215,7 +215,7 @@ namespace ArrestWarrant
             int driverIndex = includeDriver ? (int)VehicleSeat.Driver : (int)VehicleSeat.Driver + 1;
             int lastSeatIndex = v.PassengerSeats;
 
-            foreach (VehicleSeat seat in (VehicleSeat[])Enum.GetValues(typeof(VehicleSeat)))
+            foreach (VehicleSeat seat in Enum.GetValues(typeof(VehicleSeat)))
             {
                 if (seat >= (VehicleSeat)driverIndex && seat < (VehicleSeat)lastSeatIndex)
                 {
