@@ -353,34 +353,34 @@ namespace ArrestWarrant
                     && Game.Exists(cop.Ped.CurrentVehicle) && !doneCars.Contains(cop.Ped.CurrentVehicle))
                 {
                     List<Cop> passengerCops = Helpers.GetPassengerCops(cop.Ped.CurrentVehicle, true);
-                    Cop leastAlerted = passengerCops[0];
+                    Cop mostAlerted = passengerCops[0];
                     for (int i = 1; i < passengerCops.Count; i++)
-                        if (passengerCops[i].Alert.Level > leastAlerted.Alert.Level)
+                        if (passengerCops[i].Alert.Level > mostAlerted.Alert.Level)
                         {
-                            leastAlerted = passengerCops[i];
+                            mostAlerted = passengerCops[i];
                         }
-                    if (leastAlerted.Alert.Level > 0)
+                    if (mostAlerted.Alert.Level > 0)
                     {
                         foreach (Cop passengerCop in passengerCops)
                         {
-                            if (passengerCop != leastAlerted)
+                            if (passengerCop != mostAlerted)
                             {
-                                // Ensures their tick counters match exactly with leastAlerted (who is or is not spotting player)
-                                if (passengerCop.Alert.TicksSeenWithoutAlert < leastAlerted.Alert.TicksSeenWithoutAlert)
+                                // Ensures their tick counters match exactly with mostAlerted (who is or is not spotting player)
+                                if (passengerCop.Alert.TicksSeenWithoutAlert < mostAlerted.Alert.TicksSeenWithoutAlert)
                                 {
-                                    passengerCop.Alert.ForceSetTicksSeenWithoutAlert(leastAlerted.Alert.TicksSeenWithoutAlert);
+                                    passengerCop.Alert.ForceSetTicksSeenWithoutAlert(mostAlerted.Alert.TicksSeenWithoutAlert);
                                 }
 
                                 // According to Main.INI policy, they may not start rising-up (forceSetPeak = false)
-                                passengerCop.Alert.ForceSet(leastAlerted.Alert.Level, false);
+                                passengerCop.Alert.ForceSet(mostAlerted.Alert.Level, false);
 
-                                if (leastAlerted.Investigation != null)
+                                if (mostAlerted.Investigation != null)
                                 {
                                     if (passengerCop.Investigation == null)
                                     {
-                                        passengerCop.InheritInvestigation(leastAlerted.Investigation);
+                                        passengerCop.InheritInvestigation(mostAlerted.Investigation);
                                     }
-                                    else if (leastAlerted.CanSeePlayer)
+                                    else if (mostAlerted.CanSeePlayer)
                                     {
                                         passengerCop.SetCanSeePlayer();
                                     }
