@@ -240,8 +240,8 @@ namespace ArrestWarrant
 								&& Helpers.CanCharSeeCharInFront(cop.Ped, c.Ped))
 		                    {
 								int amount = c.Alert.Level - Level;
-								int oldMoreAlert = (int)(amount * Main.INI.SeeCopRunAlert);
-								if (amount >= oldMoreAlert) { moreAlert += oldMoreAlert; }
+								int copRunAlert = (int)(amount * Main.INI.SeeCopRunAlert);
+								if (amount >= copRunAlert) { moreAlert += copRunAlert; }
 								else { moreAlert += amount; }
 								
 								if (cop.Investigation == null && Level + moreAlert >= AlertLevel.YELLOW)
@@ -509,8 +509,8 @@ namespace ArrestWarrant
         // Reckless driving
         public void CalculateRecklessDrivingAlert()
         {
-            float policeSpeed = Main.PlayerVehicle.Speed;
-            bool nearby = cop.Distance < 15.0f && (policeSpeed >= 10.0f || cop.Distance < 10.0f);
+            float vehicleSpeed = Main.PlayerVehicle.Speed;
+            bool nearby = cop.Distance < 15.0f && (vehicleSpeed >= 10.0f || cop.Distance < 10.0f);
             if (!cop.CanSeePlayer && !nearby) { return; }
             
             int newRecklessAlert = 0;
@@ -526,7 +526,7 @@ namespace ArrestWarrant
             // Potential crimes
             if (cop.CanSeePlayer || nearby)
             {
-                if (Main.INI.Driving_HitPerson > 0 && msHitPed <= fastInterval && msHitPed >= 0 && policeSpeed >= 1.0f)
+                if (Main.INI.Driving_HitPerson > 0 && msHitPed <= fastInterval && msHitPed >= 0 && vehicleSpeed >= 1.0f)
                 {
                     Ped[] nearPeds = Helpers.GetPeds(Main.PlayerVehicle.Position, 8.0f);
                     if (nearPeds.Any(p => Game.Exists(p) && p.isRagdoll)) // Find a victim
@@ -545,35 +545,35 @@ namespace ArrestWarrant
                     {
                         newRecklessAlert += Main.INI.Driving_WrongWay; RecklessCrimes[(int)TrafficCrime.WrongWay] = true;
                     }
-                    if (cop.CanSeePlayer && policeSpeed >= 0.1f
+                    if (cop.CanSeePlayer && vehicleSpeed >= 0.1f
                         && Main.INI.Driving_HeavyCarDamage > 0 && Level < AlertLevel.RED)
                     {
                         if (Main.PlayerVehicle.Health < 400 || Main.PlayerVehicle.EngineHealth < 400.0f)
                         { newRecklessAlert += Main.INI.Driving_HeavyCarDamage; RecklessCrimes[(int)TrafficCrime.CarDamage] = true; }
                     }
-                    if (policeSpeed >= 1.0f)
+                    if (vehicleSpeed >= 1.0f)
                     {
                         if (Main.INI.Driving_SpeedingOffRoad > 0 && msPavement <= fastInterval && msPavement >= 0
-                            && policeSpeed > Main.INI.Driving_SpeedLimitOffRoad)
+                            && vehicleSpeed > Main.INI.Driving_SpeedLimitOffRoad)
                         { newRecklessAlert += Main.INI.Driving_SpeedingOffRoad; RecklessCrimes[(int)TrafficCrime.OffRoad] = true; }
                         if (Main.INI.Driving_HitWall > 0 && msHitBldg <= fastInterval && msHitBldg >= 0)
                         { newRecklessAlert += Main.INI.Driving_HitWall; RecklessCrimes[(int)TrafficCrime.HitWall] = true; }
                         if (Main.INI.Driving_HitObject > 0 && msHitObj <= fastInterval && msHitObj >= 0)
                         { newRecklessAlert += Main.INI.Driving_HitObject; RecklessCrimes[(int)TrafficCrime.HitObject] = true; }
                     }
-                    if (Main.INI.Driving_HitCar > 0 && msHitCar <= fastInterval && msHitCar >= 0 && policeSpeed >= 3.0f)
+                    if (Main.INI.Driving_HitCar > 0 && msHitCar <= fastInterval && msHitCar >= 0 && vehicleSpeed >= 3.0f)
                     {
                         newRecklessAlert += Main.INI.Driving_HitCar; RecklessCrimes[(int)TrafficCrime.HitCar] = true;
                         if (ticksSinceSawMVA > 25) { cop.Ped.SayAmbientSpeech("REPORT_MVA"); }
                         ticksSinceSawMVA = 0;
                     }
                     // Always do speeding last
-                    if (Main.INI.Driving_Speeding > 0 && policeSpeed > Main.INI.Driving_SpeedLimit)
+                    if (Main.INI.Driving_Speeding > 0 && vehicleSpeed > Main.INI.Driving_SpeedLimit)
                     { newRecklessAlert += Main.INI.Driving_Speeding; RecklessCrimes[(int)TrafficCrime.Speeding] = true; }
                 }
             }
             // Faster driving is more alarming
-            if (newRecklessAlert > 0) { newRecklessAlert += (int)policeSpeed; }
+            if (newRecklessAlert > 0) { newRecklessAlert += (int)vehicleSpeed; }
             if (newRecklessAlert > recklessAlert) { recklessAlert = newRecklessAlert; }
         }
         private void ClearRecklessCrimes()
@@ -582,17 +582,17 @@ namespace ArrestWarrant
         }
         public static string GetRecklessCrimeNames(bool[] seenRecklessCrimes)
         {
-            string crimesMissed = string.Empty;
-            if (seenRecklessCrimes[(int)TrafficCrime.HitPed]) { AddToList(ref crimesMissed, "Hit Pedestrian"); }
-            if (seenRecklessCrimes[(int)TrafficCrime.HitCar]) { AddToList(ref crimesMissed, "Hit Vehicle"); }
-            if (seenRecklessCrimes[(int)TrafficCrime.HitObject]) { AddToList(ref crimesMissed, "Hit Object"); }
-            if (seenRecklessCrimes[(int)TrafficCrime.HitWall]) { AddToList(ref crimesMissed, "Hit Wall or Pavement"); }
-            if (seenRecklessCrimes[(int)TrafficCrime.WrongWay]) { AddToList(ref crimesMissed, "Wrong Way"); }
-            if (seenRecklessCrimes[(int)TrafficCrime.RanLight]) { AddToList(ref crimesMissed, "Ran Light"); }
-            if (seenRecklessCrimes[(int)TrafficCrime.Speeding]) { AddToList(ref crimesMissed, "Speeding"); }
-            if (seenRecklessCrimes[(int)TrafficCrime.OffRoad]) { AddToList(ref crimesMissed, "Off Road"); }
-            if (seenRecklessCrimes[(int)TrafficCrime.CarDamage]) { AddToList(ref crimesMissed, "Unsafe Vehicle"); }
-            return crimesMissed;
+            string crimeNames = string.Empty;
+            if (seenRecklessCrimes[(int)TrafficCrime.HitPed]) { AddToList(ref crimeNames, "Hit Pedestrian"); }
+            if (seenRecklessCrimes[(int)TrafficCrime.HitCar]) { AddToList(ref crimeNames, "Hit Vehicle"); }
+            if (seenRecklessCrimes[(int)TrafficCrime.HitObject]) { AddToList(ref crimeNames, "Hit Object"); }
+            if (seenRecklessCrimes[(int)TrafficCrime.HitWall]) { AddToList(ref crimeNames, "Hit Wall or Pavement"); }
+            if (seenRecklessCrimes[(int)TrafficCrime.WrongWay]) { AddToList(ref crimeNames, "Wrong Way"); }
+            if (seenRecklessCrimes[(int)TrafficCrime.RanLight]) { AddToList(ref crimeNames, "Ran Light"); }
+            if (seenRecklessCrimes[(int)TrafficCrime.Speeding]) { AddToList(ref crimeNames, "Speeding"); }
+            if (seenRecklessCrimes[(int)TrafficCrime.OffRoad]) { AddToList(ref crimeNames, "Off Road"); }
+            if (seenRecklessCrimes[(int)TrafficCrime.CarDamage]) { AddToList(ref crimeNames, "Unsafe Vehicle"); }
+            return crimeNames;
         }
         private static void AddToList(ref string list, string newItem)
         {
