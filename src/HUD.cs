@@ -118,11 +118,11 @@ namespace ArrestWarrant
         // +Shows witness alert for reckless driving
         public void ShowRecklessCrimes(bool[] seenRecklessCrimes)
         {
-            int displayMillisecs = Main.INI.MsgSeconds + seenRecklessCrimes
+            int displaySecs = Main.INI.MsgSeconds + seenRecklessCrimes
                 .Count(seen => seen == true);
 
             this.ShowMsgAndWait("Reckless driving spotted: "
-                + Alert.GetRecklessCrimeNames(seenRecklessCrimes), displayMillisecs);
+                + Alert.GetRecklessCrimeNames(seenRecklessCrimes), displaySecs);
         }
 
 
@@ -232,20 +232,20 @@ namespace ArrestWarrant
         private string GetCardinalDirection(Vector3 origin, Vector3 otherCoord)
         {
             float opp = (Vector3.Normalize(origin - otherCoord)).ToHeading();
-            float helper = Math.Abs(opp);
+            float absOpp = Math.Abs(opp);
 
-            if (180 - helper <= 22.5) return "N";
-            if (helper <= 22.5) return "S";
+            if (180 - absOpp <= 22.5) return "N";
+            if (absOpp <= 22.5) return "S";
             if (opp > 0)
             {
-                if (Math.Abs(90 - helper) <= 22.5) return "E";
-                if (helper >= 112.5) return "NE";
+                if (Math.Abs(90 - absOpp) <= 22.5) return "E";
+                if (absOpp >= 112.5) return "NE";
                 return "SE";
             }
             if (opp < 0)
             {
-                if (Math.Abs(90 - helper) <= 22.5) return "W";
-                if (helper >= 112.5) return "NW";
+                if (Math.Abs(90 - absOpp) <= 22.5) return "W";
+                if (absOpp >= 112.5) return "NW";
                 return "SW";
             }
 
@@ -349,9 +349,9 @@ namespace ArrestWarrant
         // NOTE Sort of large so it's clear in small resolutions
         private void DrawWarrantStars(object sender, GraphicsEventArgs e)
         {
-            float location = Main.INI.WarrantStars_Size * Game.Resolution.Height * 0.03f;
-            float left = Main.INI.WarrantStars_PositionX + Game.Resolution.Width - location * 8.6F;
-            float top = Main.INI.WarrantStars_PositionY + location * 0.5F;
+            float starSize = Main.INI.WarrantStars_Size * Game.Resolution.Height * 0.03f;
+            float left = Main.INI.WarrantStars_PositionX + Game.Resolution.Width - starSize * 8.6F;
+            float top = Main.INI.WarrantStars_PositionY + starSize * 0.5F;
             RectangleF bounds;
             Color toColor = Color.FromArgb(30, 30, 30);
 
@@ -406,24 +406,24 @@ namespace ArrestWarrant
                     }
                 }
 
-                bounds = new RectangleF(left, top, location, location);
+                bounds = new RectangleF(left, top, starSize, starSize);
                 e.Graphics.DrawSprite(this.StarIcon, bounds, toColor);
-                left += location;
+                left += starSize;
             }
 
             if (Main.Chase.HighAlertSecs > 0 && !Main.Chase.InProgress)
             {
-                left += location * 0.25F;
-                top += location * 0.075F;
-                bounds = new RectangleF(left, top, location, location);
+                left += starSize * 0.25F;
+                top += starSize * 0.075F;
+                bounds = new RectangleF(left, top, starSize, starSize);
                 toColor = Color.FromArgb(255, 255 - iconRedTint, 255 - iconRedTint);
                 e.Graphics.DrawText(Main.Chase.HighAlertSecs + "s", bounds,
                     TextAlignment.VerticalCenter | TextAlignment.NoClip, toColor);
             }
             else if (Main.Chase.NumCopsIdentified > 0)
             {
-                left += location * 0.25F;
-                bounds = new RectangleF(left, top, location, location);
+                left += starSize * 0.25F;
+                bounds = new RectangleF(left, top, starSize, starSize);
                 toColor = Color.FromArgb(255 - iconBlueTint, 255 - iconBlueTint, 255);
                 e.Graphics.DrawSprite(this.IdentifiedEyeIcon, bounds, toColor);
             }
@@ -433,9 +433,9 @@ namespace ArrestWarrant
         private void DrawVehicleStars(object sender, GraphicsEventArgs e)
         {
             RectangleF radar = e.Graphics.GetRadarRectangle(FontScaling.FontSize);
-            float location = Main.INI.VehicleStars_Size * radar.Width * 0.125F;
-            float left = Main.INI.VehicleStars_PositionX + radar.X + radar.Width * 0.5F - location * 3;
-            float top = Main.INI.VehicleStars_PositionY + radar.Y - location * 1.75F;
+            float starSize = Main.INI.VehicleStars_Size * radar.Width * 0.125F;
+            float left = Main.INI.VehicleStars_PositionX + radar.X + radar.Width * 0.5F - starSize * 3;
+            float top = Main.INI.VehicleStars_PositionY + radar.Y - starSize * 1.75F;
             Color toColor = Color.FromArgb(120, 30, 30, 30);
 
             for (int star = 6; star > 0; star--)
@@ -445,9 +445,9 @@ namespace ArrestWarrant
                     toColor = Color.White;
                 }
 
-                RectangleF bounds = new RectangleF(left, top, location, location);
+                RectangleF bounds = new RectangleF(left, top, starSize, starSize);
                 e.Graphics.DrawSprite(this.StarIcon, bounds, toColor);
-                left += location;
+                left += starSize;
             }
         }
     }
