@@ -223,20 +223,20 @@ namespace ArrestWarrant
             {
                 cop.MarkAsInvestigating();
             }
-            Vector3 tempOffset;
+            Vector3 offset;
             if (Main.PlayerPed.isSittingInVehicle()) // player driving
             {
-                tempOffset = new Vector3(-1.25f, -0.75f, 0.0f);
+                offset = new Vector3(-1.25f, -0.75f, 0.0f);
             }
             else if (Main.PlayerState.Speed == 0.0f || Main.PlayerPed.isInAir) // player standing still
             {
-                tempOffset = Vector3.Zero;
+                offset = Vector3.Zero;
             }
             else
             {
-                tempOffset = new Vector3(0.0f, 1.0f, 0.0f);
+                offset = new Vector3(0.0f, 1.0f, 0.0f);
             }
-            Vector3 pos = Main.PlayerPed.GetOffsetPosition(tempOffset).ToGround();
+            Vector3 pos = Main.PlayerPed.GetOffsetPosition(offset).ToGround();
             if (cop.Ped.Position.DistanceTo(pos) < 100.0f)
             {
                 LastSawPlayer = pos;
@@ -507,27 +507,27 @@ namespace ArrestWarrant
             float maxDist = 50.0f + stuckTicks * 3;
             bool validPos = false;
 
-            short numTicks = 0;
+            short numTries = 0;
             do
             {
-                numTicks++;
+                numTries++;
                 pos = GetCoordAround(LastSawPlayer, minDist, maxDist).ToGround();
                 float distFromCop = pos.DistanceTo(cop.Ped.Position);
                 float distFromPlayer = pos.DistanceTo(Main.PlayerPed.Position);
-                float tempMaxDist = distFromCop + 10.0f * (NumGuesses + 1);
+                float maxDistFromPlayer = distFromCop + 10.0f * (NumGuesses + 1);
 
-                if (distFromCop < 100.0f && distFromCop >= minDist && distFromPlayer < tempMaxDist && !Helpers.IsInRangeOfStreet(pos, 9.0f, 3.0f) && 
+                if (distFromCop < 100.0f && distFromCop >= minDist && distFromPlayer < maxDistFromPlayer && !Helpers.IsInRangeOfStreet(pos, 9.0f, 3.0f) && 
                     Math.Abs(pos.Z - LastSawPlayer.Z) < 5.0f && GetDistanceToClosestGuess(pos) > 25 &&
                     IsAreaClear(pos, 2.5f))
                 {
                     validPos = true;
                 }
-                else if (numTicks == 500)
+                else if (numTries == 500)
                 {
                     minDist *= 1.5f;
                     maxDist *= 1.5f;
                 }
-            } while (numTicks < 1000 && !validPos);
+            } while (numTries < 1000 && !validPos);
 
             if (validPos)
             {
@@ -545,28 +545,28 @@ namespace ArrestWarrant
             float maxDist = 150.0f + stuckTicks * 5;
             bool validPos = false;
 
-            int numTicks = 0;
+            int numTries = 0;
             do
             {
-                numTicks++;
+                numTries++;
                 pos = GetCoordAround(LastSawPlayer, minDist, maxDist);
                 pos = World.GetNextPositionOnStreet(pos);
                 float distFromLastSaw = pos.DistanceTo(LastSawPlayer);
                 float distFromSawPlayerFrom = pos.DistanceTo(sawPlayerFrom);
                 float distFromPlayer = pos.DistanceTo(Main.PlayerPed.Position);
                 float distFromCop = pos.DistanceTo(cop.Ped.Position);
-                float tempMaxDist = distFromCop + 25.0f * (NumGuesses + 1);
+                float maxDistFromPlayer = distFromCop + 25.0f * (NumGuesses + 1);
 
-                if (distFromLastSaw < distFromSawPlayerFrom && distFromPlayer < tempMaxDist && GetDistanceToClosestGuess(pos) >= 50.0f)
+                if (distFromLastSaw < distFromSawPlayerFrom && distFromPlayer < maxDistFromPlayer && GetDistanceToClosestGuess(pos) >= 50.0f)
                 {
                     validPos = true;
                 }
-                else if (numTicks == 500)
+                else if (numTries == 500)
                 {
                     minDist *= 1.5f;
                     maxDist *= 1.5f;
                 }
-            } while (numTicks < 1000 && !validPos);
+            } while (numTries < 1000 && !validPos);
 
             if (validPos)
             {
@@ -765,8 +765,8 @@ namespace ArrestWarrant
                         break;
                     case 9:
                     case 23:
-                        AnimationSet animStart = new AnimationSet("cop_search_idles");
-                        cop.Ped.Task.PlayAnimation(animStart, "idle_answer_radio_a", 1.0f);
+                        AnimationSet animSet = new AnimationSet("cop_search_idles");
+                        cop.Ped.Task.PlayAnimation(animSet, "idle_answer_radio_a", 1.0f);
                         break;
                     case 28:
                         cop.Ped.SayAmbientSpeech("PLACE_HANDS_ON_HEAD");
