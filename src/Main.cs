@@ -134,25 +134,25 @@ namespace ArrestWarrant
             {
                 PlayerState.UpdateFastEvents(fastEventTimer.ElapsedTime - lastFastTimerTime);
                 
-                foreach (Cop co in CopMgr.Cops)
+                foreach (Cop cop in CopMgr.Cops)
                 {
-                    if (Exists(co.Ped)) 
+                    if (Exists(cop.Ped)) 
                     {
                         // This is called here because it should not be called in methods which are ran during player events as those methods themselves run on the event (a bad thing).
                         if (Exists(PlayerVehicle))
                         {
-                            co.Alert.CalculateRecklessDrivingAlert();
+                            cop.Alert.CalculateRecklessDrivingAlert();
                         }
 
-                        if (co.Alert.Level >= AlertLevel.YELLOW && co.Investigation != null && co.CanSeePlayer)
+                        if (cop.Alert.Level >= AlertLevel.YELLOW && cop.Investigation != null && cop.CanSeePlayer)
                         {
                             if (!Exists(PlayerVehicle) || PlayerVehicle.Speed > 0.5f) 
                             {
-                                if (co.Status != CopActivity.Interrogating && co.Status != CopActivity.WatchingInterrogation && !co.Ped.isGettingIntoAVehicle)
+                                if (cop.Status != CopActivity.Interrogating && cop.Status != CopActivity.WatchingInterrogation && !cop.Ped.isGettingIntoAVehicle)
                                 {
-                                    if (co.Alert.Level >= AlertLevel.RED && co.Distance > INI.Investigation_RedAlertRange || co.Distance > INI.Investigation_YellowAlertRange)
+                                    if (cop.Alert.Level >= AlertLevel.RED && cop.Distance > INI.Investigation_RedAlertRange || cop.Distance > INI.Investigation_YellowAlertRange)
                                     {
-                                        co.Investigation.TailPlayer();
+                                        cop.Investigation.TailPlayer();
                                     }
                                 }
                             }
