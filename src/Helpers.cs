@@ -9,7 +9,7 @@ namespace ArrestWarrant
 {
     public static class Helpers
     {
-        private static Random randomNum = new Random();
+        private static Random random = new Random();
 
         /// <summary>
         /// Get a random number between two ints (inclusive min, inclusive max)
@@ -19,7 +19,7 @@ namespace ArrestWarrant
         /// <returns>A random number in the range (inclusive)</returns>
         public static int GetRandomNum(int inclusiveMin, int inclusiveMax)
         {
-            return randomNum.Next(inclusiveMin, inclusiveMax + 1);
+            return random.Next(inclusiveMin, inclusiveMax + 1);
         }
 
         /// <summary>
