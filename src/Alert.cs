@@ -119,7 +119,7 @@ namespace ArrestWarrant
             if (moreAlert > 0)
             {
                 if (Level + moreAlert <= AlertLevel.FULL) { Level += moreAlert; }
-                else                          { Level = AlertLevel.FULL; }
+                else                                      { Level = AlertLevel.FULL; }
                 if (Peak < Level) { Peak = Level; }
                 TicksSeenWithoutAlert = 0;
             }
